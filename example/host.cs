@@ -128,7 +128,14 @@ public class host
             return "no such line: " + name + "\n";
         }
         object[] args = method.GetParameters().Select(p => arg == "" ? p.DefaultValue : Convert.ChangeType(arg, p.ParameterType)).ToArray();
-        method.Invoke(planet, args);
+        try
+        {
+            method.Invoke(planet, args);
+        }
+        catch (TargetInvocationException e)
+        {
+            Debug.Log(e.InnerException);
+        }
         return "";
     }
 

@@ -161,7 +161,7 @@ public static class scene
         planet.noReadAlertGroup = make("noReadAlertGroup", canvas, scale: 0);
         text("noReadText", planet.noReadAlertGroup, "よんでいない　ざんがい　が　あります");
 
-        GameObject keybordObject = make("keybord", canvas, "Keybord", scale: 0);
+        GameObject keybordObject = make("keybord", canvas, "Keybord", y: 1100, scale: 0);
         keybordScript keybord = keybordObject.AddComponent<keybordScript>();
         keybord.text = text("draftText", keybordObject);
         keybord.planet = planet;

@@ -761,11 +761,11 @@ public class planetScript : publicAction {
                 yield return 0;
             }
 
+            // Set before StartCoroutine; weatherGet clears it one frame after success, and
+            // weatherError clears it on an early exit.
+            isWeatherGet = true;
             StartCoroutine(weatherGet());
             Debug.Log("get!");
-            // Set after StartCoroutine; weatherGet clears it one frame after success. On an early
-            // exit it stays set, and this loop then stalls.
-            isWeatherGet = true;
 
             while (isWeatherGet)
             {
@@ -1289,6 +1289,7 @@ public class planetScript : publicAction {
     private void weatherError(string errorTxt = "")
     {
         isWeatherError = true;
+        isWeatherGet = false;
         weatherErrorText.text = errorTxt;
         weatherDetailText.text = "error";
         clear();
@@ -2727,8 +2728,8 @@ public class planetScript : publicAction {
     }
 
     /// <summary>
-    /// Shows the explanation for 5 seconds, then asks for the permission. On grant it starts the
-    /// screenshot share, whichever permission was requested.
+    /// Shows the explanation for 5 seconds, then asks for the permission. A granted storage
+    /// permission starts the screenshot share; a granted location serves the next weather fetch.
     /// </summary>
     private IEnumerator permissionAlert(AndroidPermission permission, string alertText)
     {
@@ -2743,7 +2744,7 @@ public class planetScript : publicAction {
         yield return new WaitForSeconds(5);
         isStop = false;
 
-        UniAndroidPermission.RequestPremission(permission, () => { StartCoroutine(tweetSetup()); }, () => { return; });
+        UniAndroidPermission.RequestPremission(permission, () => { if (permission == AndroidPermission.WRITE_EXTERNAL_STORAGE) StartCoroutine(tweetSetup()); }, () => { return; });
 
         Destroy(alert);
     }
@@ -2839,10 +2840,12 @@ public class planetScript : publicAction {
                 // Real seconds until the walk ends, with boost counted twice. Example: main 1000 s
                 // and boost 600 s gives 500; main 2000 s and boost 600 s gives 1400.
                 float shibouHantei = mainDuration < boostDuration * 2 ? mainDuration / 2 : mainDuration - boostDuration;
+                // After rain, only a walk that ends before the smog (70 minutes after the rain
+                // stopped) is announced.
                 if(isWeather == 3)
                 {
                     TimeSpan rainSpan = UnbiasedTime.Instance.Now() - rainStopTime;
-                    kokoroNokoru = shibouHantei <= 70f - (float)rainSpan.TotalSeconds;
+                    kokoroNokoru = shibouHantei <= 70f * 60 - (float)rainSpan.TotalSeconds;
                 }
                 if (kokoroNokoru)
                 {
@@ -2897,7 +2900,7 @@ public class planetScript : publicAction {
             if (isWeather == 3)
             {
                 TimeSpan rainSpan = UnbiasedTime.Instance.Now() - rainStopTime;
-                kokoroNokoru = shibouHantei <= 70f - (float)rainSpan.TotalSeconds;
+                kokoroNokoru = shibouHantei <= 70f * 60 - (float)rainSpan.TotalSeconds;
             }
             if (kokoroNokoru)
             {
