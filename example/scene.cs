@@ -158,7 +158,7 @@ public static class scene
         text("pickText", planet.pickGroup, "もちかえりますか");
         GameObject purchase = make("purchaseGroup", planet.testamentGroup, x: -2000);
         planet.purchaseButtons = buttons("purchaseButton", purchase, 3);
-        planet.noReadAlertGroup = make("noReadAlertGroup", canvas, scale: 0);
+        planet.noReadAlertGroup = make("noReadAlertGroup", canvas, y: 1100, scale: 0);
         text("noReadText", planet.noReadAlertGroup, "よんでいない　ざんがい　が　あります");
 
         GameObject keybordObject = make("keybord", canvas, "Keybord", y: 1100, scale: 0);
