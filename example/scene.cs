@@ -35,12 +35,12 @@ public static class scene
         return go;
     }
 
-    private static GameObject[] buttons(string name, GameObject parent, int count)
+    private static GameObject[] buttons(string name, GameObject parent, int count, float scale = 0)
     {
         GameObject[] result = new GameObject[count];
         for (int i = 0; i < count; i++)
         {
-            result[i] = button(name + i, parent);
+            result[i] = button(name + i, parent, scale);
         }
         return result;
     }
@@ -157,7 +157,7 @@ public static class scene
         planet.pickGroup = make("pickGroup", reading, scale: 0);
         text("pickText", planet.pickGroup, "もちかえりますか");
         GameObject purchase = make("purchaseGroup", planet.testamentGroup, x: -2000);
-        planet.purchaseButtons = buttons("purchaseButton", purchase, 3);
+        planet.purchaseButtons = buttons("purchaseButton", purchase, 3, 1);
         planet.noReadAlertGroup = make("noReadAlertGroup", canvas, y: 1100, scale: 0);
         text("noReadText", planet.noReadAlertGroup, "よんでいない　ざんがい　が　あります");
 

@@ -38,6 +38,9 @@ public class rulesTests
         g.run("debugGetWeather", "wait 1");
         Assert.True(g.shows("text weatherText: すもっぐ"));
         Assert.False(GameObject.FindWithTag("Tank").GetComponent<tankScript>().isWalk);
+        float smogX = g.phone.planet.smogs[0].transform.localPosition.x;
+        g.run("wait 5");
+        Assert.True(g.phone.planet.smogs[0].transform.localPosition.x > smogX);
     }
 
     [Fact]
@@ -177,6 +180,17 @@ public class rulesTests
         Assert.Equal(1, g.phone.keybord.transform.localScale.x);
         Assert.Equal(2, PlayerPrefs.GetInt("ISTANK"));
         if (fault != "error") Assert.Equal(before, File.ReadAllText(NCMBSettings.storePath));
+    }
+
+    [Fact]
+    public void theKeyboardKeepsItsDraftAcrossLaunches()
+    {
+        game g = new game().walking(0).pref("ISTANK", 2).pref("COUNT", 3).launch(6);
+        g.run("tankDebrisButtonDown", "key あい", "newline", "key う", "delete");
+        Assert.Equal("あい@", PlayerPrefs.GetString("IS_WRITING"));
+        g.run("quit");
+        g.launch(6).run("tankDebrisButtonDown", "wait 1");
+        Assert.True(g.shows("text draftText: あい / "));
     }
 
     [Theory]
