@@ -229,6 +229,10 @@ public class jobsTests
         byte[] png = File.ReadAllBytes(Path.Combine(g.dir, "screenShot.png"));
         Assert.Equal(1008, (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19]);
         Assert.Equal(1, PlayerPrefs.GetInt("TWEET"));
+        Screen.width = 1024;
+        g.run("tweetButton", "wait 1");
+        png = File.ReadAllBytes(Path.Combine(g.dir, "screenShot.png"));
+        Assert.Equal(1024, (png[18] << 8) | png[19]);
     }
 
     [Fact]

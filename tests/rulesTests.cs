@@ -219,17 +219,6 @@ public class rulesTests
     }
 
     [Fact]
-    public void aScreenAtMost1024WideIsNotShrunk()
-    {
-        game g = new game().walking(1000).launch();
-        UniAndroidPermission.granted.Add(AndroidPermission.WRITE_EXTERNAL_STORAGE);
-        Screen.width = 1024;
-        g.run("tweetButton", "wait 1");
-        byte[] png = File.ReadAllBytes(Path.Combine(g.dir, "screenShot.png"));
-        Assert.Equal(1024, (png[18] << 8) | png[19]);
-    }
-
-    [Fact]
     public void shareAsksForStorageFirstAndOffersTheSettingsWhenItMayNotAsk()
     {
         game g = new game().walking(1000).launch();

@@ -77,7 +77,7 @@ namespace NCMB
                 store[className].Add(fields);
                 NCMBSettings.write(store);
             }
-            catch (Exception e) when (!(e is NCMBException))
+            catch (Exception e)
             {
                 callback(new NCMBException(e));
                 return;

@@ -62,8 +62,6 @@ namespace UnityEngine
             Engine.scene.Add(this);
         }
 
-        public GameObject gameObject => this;
-
         public T GetComponent<T>() where T : class
         {
             return components.OfType<T>().FirstOrDefault();
