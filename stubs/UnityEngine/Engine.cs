@@ -278,7 +278,7 @@ namespace UnityEngine
             return copy;
         }
 
-        internal void message(string methodName, params object[] args)
+        internal void invokeMessage(string methodName, params object[] args)
         {
             MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             if (method == null)
@@ -337,13 +337,13 @@ namespace UnityEngine
             foreach (MonoBehaviour behaviour in all<MonoBehaviour>().Where(b => !b.started).ToArray())
             {
                 behaviour.started = true;
-                behaviour.message("Start");
+                behaviour.invokeMessage("Start");
             }
             foreach (MonoBehaviour behaviour in all<MonoBehaviour>())
             {
                 if (!behaviour.destroyed && !behaviour.gameObject.destroyed)
                 {
-                    behaviour.message("Update");
+                    behaviour.invokeMessage("Update");
                 }
             }
             foreach (Coroutine coroutine in coroutines.ToArray())
@@ -386,7 +386,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour behaviour in all<MonoBehaviour>())
             {
-                behaviour.message("OnApplicationPause", paused);
+                behaviour.invokeMessage("OnApplicationPause", paused);
             }
         }
 
@@ -394,7 +394,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour behaviour in all<MonoBehaviour>())
             {
-                behaviour.message("OnApplicationQuit");
+                behaviour.invokeMessage("OnApplicationQuit");
             }
             quitting = true;
         }
