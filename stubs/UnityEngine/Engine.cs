@@ -51,7 +51,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public readonly Transform transform;
         internal readonly List<Component> components = new List<Component>();
-        internal bool inScene = true;
 
         public GameObject(string name = "GameObject")
         {
@@ -116,7 +115,6 @@ namespace UnityEngine
         public GameObject asPrefab()
         {
             Engine.scene.Remove(this);
-            inScene = false;
             foreach (Transform child in transform.children)
             {
                 child.gameObject.asPrefab();
@@ -185,13 +183,6 @@ namespace UnityEngine
         public Vector3 localScale = new Vector3(1, 1, 1);
         public Transform parent { get; internal set; }
         internal readonly List<Transform> children = new List<Transform>();
-
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index)
-        {
-            return children[index];
-        }
 
         public Vector3 position
         {
