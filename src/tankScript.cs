@@ -3,7 +3,7 @@ using System;
 
 /// <summary>
 /// The tank. While isWalk its legs step and it goes at speed × boost: the scenery (tagged Object,
-/// the debris among it) scrolls left past it, or, while isBreak, the tank itself moves right. It
+/// the debris among it) scrolls left past it and leaves at x -12, or, while isBreak, the tank itself moves right. It
 /// hands the stop at the debris and the break down on to the planet.
 /// </summary>
 public class tankScript : publicAction {
@@ -67,6 +67,11 @@ public class tankScript : publicAction {
             foreach (GameObject obj in GameObject.FindGameObjectsWithTag("Object"))
             {
                 obj.transform.localPosition -= new Vector3(distance, 0);
+                // Scenery that has passed the left edge, as far as the debris enters on the right, leaves.
+                if (obj.transform.localPosition.x < -12f)
+                {
+                    Destroy(obj);
+                }
             }
         }
 

@@ -65,14 +65,18 @@ public class jobsTests
     }
 
     [Fact]
-    public void attheEndOfTheWalkTheTankStopsAtTheDebris()
+    public void attheEndOfEachWalkTheTankStopsAtNewDebris()
     {
-        game g = new game().walking(3).launch();
-        g.run("wait 15");
-        Assert.True(g.shows("button debrisButton"));
-        Assert.True(g.shows("music: debrisBgm_B"));
-        Assert.Equal(1, PlayerPrefs.GetInt("ISTANK"));
-        Assert.InRange(GameObject.FindGameObjectsWithTag("Object").Single(o => o.name == "debris(Clone)").transform.localPosition.x, 3.5f, 4.5f);
+        game g = new game().walking(3).pref("LEVEL", 0).pref("WAIT_TESTAMENT", "やあ").launch();
+        for (int arrival = 0; arrival < 2; arrival++)
+        {
+            g.run(arrival == 0 ? "wait 15" : "wait 318");
+            Assert.True(g.shows("button debrisButton"));
+            Assert.True(g.shows("music: debrisBgm_B"));
+            Assert.Equal(1, PlayerPrefs.GetInt("ISTANK"));
+            Assert.InRange(GameObject.FindGameObjectsWithTag("Object").Single(o => o.name == "debris(Clone)").transform.localPosition.x, 3.5f, 4.5f);
+            g.run("debrisButtonDown", "testamentButtonDown 0", "wait 2", "dontPickButton");
+        }
     }
 
     [Fact]
