@@ -1,6 +1,7 @@
 // Stand-in for the Google Mobile Ads plug-in (an ad service, not rebuilt): an interstitial loads at
-// once, and Show() raises OnAdClosed as a closed ad would.
+// once, and Show() sends the app away and back around OnAdClosed, as a shown ad covers the app.
 using System;
+using UnityEngine;
 
 namespace GoogleMobileAds.Api
 {
@@ -29,7 +30,9 @@ namespace GoogleMobileAds.Api
         {
             Console.WriteLine("ad: interstitial shown and closed");
             loaded = false;
+            Engine.pause(true);
             OnAdClosed?.Invoke(this, EventArgs.Empty);
+            Engine.pause(false);
         }
 
         public void Destroy() => loaded = false;

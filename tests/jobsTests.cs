@@ -192,6 +192,10 @@ public class jobsTests
         Assert.Equal(2, PlayerPrefs.GetInt("ADS_COUNT"));
         g.run("away 5", "wait 3");
         Assert.Equal(0, PlayerPrefs.GetInt("ADS_COUNT"));
+        float before = PlayerPrefs.GetFloat("MAIN_DURATION");
+        g.run("away 30", "wait 3");
+        Assert.Equal(1, PlayerPrefs.GetInt("ADS_COUNT"));
+        Assert.InRange(before - PlayerPrefs.GetFloat("MAIN_DURATION"), 30, 34);
 
         g = new game().walking(1000).pref("NOADS", "<0>").launch();
         g.run("away 5", "wait 3", "away 5", "wait 3");
