@@ -125,7 +125,7 @@ public static class scene
         text("loadingText", loading, "よみこみちゅう");
         planet.testText = text("testText", canvas);
         planet.debugWeatherText = text("debugWeatherText", canvas);
-        planet.quitGroup = make("quitGroup", canvas, scale: 0);
+        planet.quitGroup = make("quitGroup", scale: 0);
         text("quitText", planet.quitGroup, "おわりますか");
         planet.weatherText = text("weatherText", canvas);
         planet.weatherDetailText = text("weatherDetailText", canvas);

@@ -246,10 +246,14 @@ public class jobsTests
     [Fact]
     public void escapeOpensTheQuitDialogAndQuitSavesThePauseTime()
     {
-        game g = new game().walking(1000).launch();
+        game g = new game().walking(0).launch(6);
         g.run("escape");
         Assert.True(g.shows("text quitText: おわりますか"));
         g.run("escape");
+        Assert.False(g.shows("text quitText: おわりますか"));
+        g.run("debrisButtonDown", "wait 2", "escape");
+        Assert.True(g.shows("text quitText: おわりますか"));
+        g.run("quitButtonFalse");
         Assert.False(g.shows("text quitText: おわりますか"));
         g.run("escape", "quitButtonTrue");
         Assert.True(Engine.quitting);
