@@ -2031,11 +2031,11 @@ public class planetScript : publicAction {
         readNumber = "";
         isEvent = true;
 
+        testamentCount++;
+        PlayerPrefs.SetInt("COUNT", testamentCount);
         StartCoroutine(newWalkStart());
         // TESTAMENT is stored as "&msg&msg…", so it always starts with '&' when not empty.
         PlayerPrefs.SetString("TESTAMENT", PlayerPrefs.GetString("TESTAMENT", "") + "&" + testaments[testamentNumber]);
-        testamentCount++;
-        PlayerPrefs.SetInt("COUNT", testamentCount);
         PlayerPrefs.Save();
 
         fadeAudio(bgmPlayer, 1, 0, 8);
@@ -2093,9 +2093,9 @@ public class planetScript : publicAction {
         backNumber = 0;
         readNumber = "";
 
-        StartCoroutine(newWalkStart());
         testamentCount++;
         PlayerPrefs.SetInt("COUNT", testamentCount);
+        StartCoroutine(newWalkStart());
         PlayerPrefs.Save();        
 
         isDebrisLoop = false;

@@ -132,12 +132,13 @@ public class jobsTests
     }
 
     [Fact]
-    public void theThirdStopBreaksTheTankAndARelaunchKeepsItBroken()
+    public void theWalkAfterTheThirdStopBreaksTheTankAndARelaunchKeepsItBroken()
     {
-        game g = new game().walking(2, count: 3).launch();
-        g.run("wait 30");
-        Assert.NotEqual(2, PlayerPrefs.GetInt("ISTANK"));
-        g.run("wait 12");
+        game g = new game().walking(0, count: 2).pref("WAIT_TESTAMENT", "a").launch(6);
+        Application.internetReachability = NetworkReachability.NotReachable;
+        g.run("debrisButtonDown", "testamentButtonDown 0", "wait 2", "pickTrueButton", "wait 5");
+        Assert.Equal(0, PlayerPrefs.GetInt("ISTANK"));
+        g.run("network on", "hold left", "wait 37", "release left", "wait 1");
         Assert.Equal(2, PlayerPrefs.GetInt("ISTANK"));
         Assert.True(g.shows("button tankDebrisButton"));
         Assert.Equal(new Vector3(0, 0, 0), (Vector3)GameObject.FindWithTag("Tank").transform.localScale);
