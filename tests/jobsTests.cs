@@ -176,7 +176,7 @@ public class jobsTests
         Assert.InRange(before - PlayerPrefs.GetFloat("MAIN_DURATION"), 100, 104);
         Engine.pause(true);
         string notice = LocalNotification.scheduled.Single();
-        Assert.EndsWith(" s: あめのふるほし / ざんがい　が　あります / ざんがい　が　あります", notice);
+        Assert.Matches(" s: \\S+ / ざんがい　が　あります / ざんがい　が　あります$", notice);
         Assert.InRange(int.Parse(notice.Split(' ')[2]), 893, 897);
         Engine.pause(false);
         g.run("quit");

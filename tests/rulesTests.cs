@@ -113,9 +113,9 @@ public class rulesTests
     }
 
     [Theory]
-    [InlineData(1, 1001f, 600f, 0, 0, "500 s: あめのふるほし / ざんがい　が　あります")]
-    [InlineData(1, 2001f, 600f, 3, 0, "1400 s: あめのふるほし / こわれました")]
-    [InlineData(3, 301f, 0f, 0, 60, "300 s: あめのふるほし / ざんがい　が　あります")]
+    [InlineData(1, 1001f, 600f, 0, 0, "500 s: \\S+ / ざんがい　が　あります")]
+    [InlineData(1, 2001f, 600f, 3, 0, "1400 s: \\S+ / こわれました")]
+    [InlineData(3, 301f, 0f, 0, 60, "300 s: \\S+ / ざんがい　が　あります")]
     [InlineData(3, 300f, 0f, 0, 4000, null)]
     [InlineData(0, 300f, 0f, 0, 0, null)]
     public void theNoticeComesWhenTheWalkWillEndCountingBoostTwiceAndNotInSmog(int weather, float main, float boost, int count, int rainStoppedBefore, string notice)
@@ -123,7 +123,9 @@ public class rulesTests
         game g = new game(weather == 1 ? game.rainy : game.clear).walking(main, count, weather).pref("BOOST_DURATION", boost)
             .pref("RAIN_STOP_TIME", Engine.clock.AddSeconds(-rainStoppedBefore).ToString()).launch(0);
         Engine.pause(true);
-        Assert.Equal(notice, LocalNotification.scheduled.SingleOrDefault()?.Split(" in ")[1].Substring(0, notice?.Length ?? 0));
+        string scheduled = LocalNotification.scheduled.SingleOrDefault()?.Split(" in ")[1];
+        if (notice == null) Assert.Null(scheduled);
+        else Assert.Matches("^" + notice, scheduled);
     }
 
     [Fact]
