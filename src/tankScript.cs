@@ -3,8 +3,8 @@ using System;
 
 /// <summary>
 /// The tank. While isWalk its legs step and it goes at speed × boost: the scenery (tagged Object,
-/// the debris among it) scrolls left past it and leaves at x -12, or, while isBreak, the tank itself moves right. It
-/// hands the stop at the debris and the break down on to the planet.
+/// the debris among it) scrolls left past it and leaves at x -12, or, while isBreak, the tank itself
+/// moves right. It hands the stop at the debris and the break down on to the planet.
 /// </summary>
 public class tankScript : publicAction {
 
