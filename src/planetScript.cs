@@ -557,6 +557,7 @@ public class planetScript : publicAction {
                     adsCount = 0;
                     isPauseAds = true;
                     isInterstitial = true;
+                    isInterstitialClose = true;
                     interstitial.Show();
                     Debug.Log("oh! interstitial!!!!!!");
                 }
@@ -601,6 +602,7 @@ public class planetScript : publicAction {
         Debug.Log("weather" + isWeather);
         // Seconds since the app was paused or quit.
         float pauseDuration = (float)(UnbiasedTime.Instance.Now() - pauseTime).TotalSeconds;
+        float startDuration = mainDuration;
         // More than 30 seconds away gets new scenery, as if the tank had moved on.
         if (30 < pauseDuration)
         {
@@ -646,18 +648,19 @@ public class planetScript : publicAction {
             }
         }
 
-        // Boost time counts twice, but only up to the boost left. Example: a 300 s absence with
-        // 120 s of boost charges 120 more and empties the boost; with 600 s of boost it charges
-        // 300 more and leaves 300.
-        if (boostDuration < pauseDuration)
+        // Boost time counts twice for the seconds walked away (none in smog), but only up to the
+        // boost left. Example: 300 s walked with 120 s of boost charges 120 more and empties the
+        // boost; with 600 s of boost it charges 300 more and leaves 300.
+        float walkDuration = startDuration - mainDuration;
+        if (boostDuration < walkDuration)
         {
             mainDuration -= boostDuration;
             boostDuration = 0f;
         }
         else
         {
-            mainDuration -= pauseDuration;
-            boostDuration -= pauseDuration;
+            mainDuration -= walkDuration;
+            boostDuration -= walkDuration;
         }
         Debug.Log(mainDuration);
         PlayerPrefs.SetFloat("MAIN_DURATION", mainDuration);
@@ -1213,6 +1216,7 @@ public class planetScript : publicAction {
         if (req.error != null || req.text == string.Empty)
         {
             Debug.Log(req.error);
+            req.Dispose();
             weatherError("てんき　じょうほう　えらー");
             yield break;
         }
@@ -1240,8 +1244,9 @@ public class planetScript : publicAction {
             case 1:
                 if(weatherCheck(id2) == 1)
                 {
-                    var rain = list0["rain"] as Dictionary<string, object>;
-                    rainVolume = (double)rain["3h"];
+                    // No rain amount counts as volume 0; a whole amount parses as long.
+                    var rain = list0.ContainsKey("rain") ? list0["rain"] as Dictionary<string, object> : null;
+                    rainVolume = rain != null && rain.ContainsKey("3h") ? Convert.ToDouble(rain["3h"]) : 0;
                 }
                 Debug.Log(rainVolume);
                 rain();
@@ -2664,7 +2669,7 @@ public class planetScript : publicAction {
     }
 	/// <summary>
 	/// Creates a new interstitial for each request, destroying the previous one only if it was
-	/// shown through showInterstitial.
+	/// shown.
 	/// </summary>
 	private  void requestInterstitial()
 	{
@@ -2822,6 +2827,7 @@ public class planetScript : publicAction {
         tex.Apply();
 
         byte[] pngData = tex.EncodeToPNG();
+        Destroy(tex);
         File.WriteAllBytes(imagePath, pngData);
     }
 

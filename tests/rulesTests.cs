@@ -14,6 +14,7 @@ public class rulesTests
 
     [Theory]
     [InlineData(200, "0.0", "あめ", 100 / 3f)]
+    [InlineData(211, null, "あめ", 100 / 3f)]
     [InlineData(771, "3.5", "あめ", 50f)]
     [InlineData(531, "50.0", "あめ", 600f)]
     [InlineData(600, null, "ゆき", 0f)]
