@@ -865,7 +865,7 @@ public class planetScript : publicAction {
     /// </summary>
     private void clear()
     {
-        bool hatWeatherRainStop = false;
+        bool longAfterRain = false;
         // The rain stop time is the last fetch that still saw rain or snow, not the current time.
         if(isWeather == 1 || isWeather == 2)
         {
@@ -875,23 +875,23 @@ public class planetScript : publicAction {
         weatherGetTime = UnbiasedTime.Instance.Now();
 
         // Seconds for the rain or snow particles to fade; cut to 1 when going straight to smog.
-        float smogRound = 5;
+        float fadeDuration = 5;
         if (isWeather != 0)
         {
             TimeSpan rainSpan = weatherGetTime - rainStopTime;
             if(70 < rainSpan.TotalMinutes)
             {
-                hatWeatherRainStop = true;
-                smogRound = 1;
+                longAfterRain = true;
+                fadeDuration = 1;
             }
             Debug.Log("雨上がりから:" + rainSpan.TotalMinutes);
             if (isWeather == 1)
             {
-                particleGroupStop("RainParticle", smogRound);
+                particleGroupStop("RainParticle", fadeDuration);
             }
             else if(isWeather == 2)
             {
-                particleGroupStop("SnowParticle", smogRound);
+                particleGroupStop("SnowParticle", fadeDuration);
             }
             isWeather = 3;
         }
@@ -907,7 +907,7 @@ public class planetScript : publicAction {
         }
 
         // A scripted sequence in progress postpones the switch to smog until a later fetch.
-        if (hatWeatherRainStop || (isWeather == 0 && firstGetWeather))
+        if (longAfterRain || (isWeather == 0 && firstGetWeather))
         {
             if (!isEvent)
             {
@@ -997,8 +997,8 @@ public class planetScript : publicAction {
 
         foreach (GameObject s in snow)
         {
-            float round = s.name == "mainSnow" ? 29 : 2;
-            StartCoroutine(particleFadeEmission(s.GetComponent<ParticleSystem>(), round, 5));
+            float rate = s.name == "mainSnow" ? 29 : 2;
+            StartCoroutine(particleFadeEmission(s.GetComponent<ParticleSystem>(), rate, 5));
         }
 
         weatherText.text = "ゆき";
@@ -1070,9 +1070,9 @@ public class planetScript : publicAction {
 
                 foreach (GameObject s in snow)
                 {
-                    float round = s.name == "mainSnow" ? 29 : 2;
+                    float rate = s.name == "mainSnow" ? 29 : 2;
                     ParticleSystem par = s.GetComponent<ParticleSystem>();
-                    StartCoroutine(particleFadeEmission(par, round, 0));
+                    StartCoroutine(particleFadeEmission(par, rate, 0));
                     par.Simulate(18);
                     par.Play();
                 }
@@ -1228,21 +1228,21 @@ public class planetScript : publicAction {
         var main = list0["main"] as Dictionary<string, object>;
         var weather = (IList)list0["weather"];
         var wind = list0["wind"] as Dictionary<string, object>;
-        var w1 = (IDictionary)weather[0];
+        var weather0 = (IDictionary)weather[0];
         var city = dic["city"] as Dictionary<string, object>;
-        Debug.Log((long)w1["id"]);
-        Debug.Log((string)w1["main"]);
+        Debug.Log(weather0["id"]);
+        Debug.Log(weather0["main"]);
         // The city name is shown with macron O/o replaced by plain letters.
-        string id = city.ContainsKey("name") ? city["name"].ToString().Replace("Ō", "O").Replace("ō", "o") : string.Empty;
-        weatherDetailText.text = id + "\n" + w1["main"];
-        long id2 = (long)w1["id"];
-        switch (weatherCheck(id2))
+        string cityName = city.ContainsKey("name") ? city["name"].ToString().Replace("Ō", "O").Replace("ō", "o") : string.Empty;
+        weatherDetailText.text = cityName + "\n" + weather0["main"];
+        long weatherId = (long)weather0["id"];
+        switch (weatherCheck(weatherId))
         {
             case 0:
                 clear();
                 break;
             case 1:
-                if(weatherCheck(id2) == 1)
+                if(weatherCheck(weatherId) == 1)
                 {
                     // No rain amount counts as volume 0; a whole amount parses as long.
                     var rain = list0.ContainsKey("rain") ? list0["rain"] as Dictionary<string, object> : null;
