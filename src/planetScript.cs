@@ -2842,26 +2842,26 @@ public class planetScript : publicAction {
         {
             if (isTank == 0 && isWeather != 0)
             {
-                bool kokoroNokoru = true;
+                bool notify = true;
                 // Real seconds until the walk ends, with boost counted twice. Example: main 1000 s
                 // and boost 600 s gives 500; main 2000 s and boost 600 s gives 1400.
-                float shibouHantei = mainDuration < boostDuration * 2 ? mainDuration / 2 : mainDuration - boostDuration;
+                float walkEndSeconds = mainDuration < boostDuration * 2 ? mainDuration / 2 : mainDuration - boostDuration;
                 // After rain, only a walk that ends before the smog (70 minutes after the rain
                 // stopped) is announced.
                 if(isWeather == 3)
                 {
                     TimeSpan rainSpan = UnbiasedTime.Instance.Now() - rainStopTime;
-                    kokoroNokoru = shibouHantei <= 70f * 60 - (float)rainSpan.TotalSeconds;
+                    notify = walkEndSeconds <= 70f * 60 - (float)rainSpan.TotalSeconds;
                 }
-                if (kokoroNokoru)
+                if (notify)
                 {
                     if (3 <= testamentCount)
                     {
-                        push("こわれました", Mathf.FloorToInt(shibouHantei), 4586322, "あめのふるほし", "こわれました");
+                        push("こわれました", Mathf.FloorToInt(walkEndSeconds), 4586322, "あめのふるほし", "こわれました");
                     }
                     else
                     {
-                        push("ざんがい　が　あります", Mathf.FloorToInt(shibouHantei), 4586322, "あめのふるほし", "ざんがい　が　あります");
+                        push("ざんがい　が　あります", Mathf.FloorToInt(walkEndSeconds), 4586322, "あめのふるほし", "ざんがい　が　あります");
                     }
                 }
             }
@@ -2901,22 +2901,22 @@ public class planetScript : publicAction {
     {
         if (isTank == 0 && isWeather != 0)
         {
-            bool kokoroNokoru = true;
-            float shibouHantei = mainDuration < boostDuration * 2 ? mainDuration / 2 : mainDuration - boostDuration;
+            bool notify = true;
+            float walkEndSeconds = mainDuration < boostDuration * 2 ? mainDuration / 2 : mainDuration - boostDuration;
             if (isWeather == 3)
             {
                 TimeSpan rainSpan = UnbiasedTime.Instance.Now() - rainStopTime;
-                kokoroNokoru = shibouHantei <= 70f * 60 - (float)rainSpan.TotalSeconds;
+                notify = walkEndSeconds <= 70f * 60 - (float)rainSpan.TotalSeconds;
             }
-            if (kokoroNokoru)
+            if (notify)
             {
                 if (3 <= testamentCount)
                 {
-                    push("こわれました", Mathf.FloorToInt(shibouHantei), 4586322, "あめのふるほし", "こわれました");
+                    push("こわれました", Mathf.FloorToInt(walkEndSeconds), 4586322, "あめのふるほし", "こわれました");
                 }
                 else
                 {
-                    push("ざんがい　が　あります", Mathf.FloorToInt(shibouHantei), 4586322, "あめのふるほし", "ざんがい　が　あります");
+                    push("ざんがい　が　あります", Mathf.FloorToInt(walkEndSeconds), 4586322, "あめのふるほし", "ざんがい　が　あります");
                 }
             }
         }
