@@ -1499,10 +1499,10 @@ public class planetScript : publicAction {
                 // -1 means the query is pending and -2 means it failed; a result is the highest
                 // message number.
                 int length = -1;
-                var nceQuery = new NCMB.NCMBQuery<NCMB.NCMBObject>("testament");
-                nceQuery.Limit = 1;
-                nceQuery.OrderByDescending("number");
-                nceQuery.FindAsync((List<NCMB.NCMBObject> objList, NCMBException e) =>
+                var ncmbQuery = new NCMB.NCMBQuery<NCMB.NCMBObject>("testament");
+                ncmbQuery.Limit = 1;
+                ncmbQuery.OrderByDescending("number");
+                ncmbQuery.FindAsync((List<NCMB.NCMBObject> objList, NCMBException e) =>
                 {
 
                     if (e != null)
@@ -1513,8 +1513,7 @@ public class planetScript : publicAction {
                     {
                         foreach (var o in objList)
                         {
-                            string l = o["number"].ToString();
-                            length = int.Parse(l);
+                            length = int.Parse(o["number"].ToString());
                         }
                     }
                 });
@@ -1548,7 +1547,7 @@ public class planetScript : publicAction {
                     while (voice == string.Empty && voiceSearchCount < 10)
                     {
                         int number = UnityEngine.Random.Range(0, length);
-                        bool voiceBool = false;
+                        bool isAnswered = false;
                         var testamentQuery = new NCMB.NCMBQuery<NCMB.NCMBObject>("testament");
                         testamentQuery.WhereEqualTo("number", number);
                         testamentQuery.FindAsync((List<NCMB.NCMBObject> objList, NCMBException e) =>
@@ -1565,11 +1564,11 @@ public class planetScript : publicAction {
                                     voice = o["voice"].ToString();
                                 }
                                 Debug.Log(voice);
-                                voiceBool = true;
+                                isAnswered = true;
                             }
                         });
 
-                        while (!voiceBool)
+                        while (!isAnswered)
                         {
                             if(voice == "error")
                             {
@@ -1586,7 +1585,7 @@ public class planetScript : publicAction {
                     // This branch looks at numbers strictly between n and n+30 and takes the first
                     // message with 5 or more "@", else the one with the most.
                     int number = UnityEngine.Random.Range(0, length);
-                    bool voiceBool = false;
+                    bool isAnswered = false;
                     var testamentQuery = new NCMB.NCMBQuery<NCMB.NCMBObject>("testament");
                     testamentQuery.WhereGreaterThan("number", number);
                     testamentQuery.WhereLessThan("number", number + 30);
@@ -1598,30 +1597,30 @@ public class planetScript : publicAction {
                         }
                         else
                         {
-                            string maxVoice = string.Empty;
+                            string candidateVoice = string.Empty;
                             int atCount = 0;
                             int maxAtCount = 0;
                             foreach (var o in objList)
                             {
-                                maxVoice = o["voice"].ToString();
-                                atCount = countOf(maxVoice, "@");
-                                Debug.Log(maxVoice);
+                                candidateVoice = o["voice"].ToString();
+                                atCount = countOf(candidateVoice, "@");
+                                Debug.Log(candidateVoice);
                                 if (5 <= atCount)
                                 {
-                                    voice = maxVoice;
+                                    voice = candidateVoice;
                                     break;
                                 }
                                 else if(maxAtCount < atCount)
                                 {
-                                    voice = maxVoice;
+                                    voice = candidateVoice;
                                     maxAtCount = atCount;
                                 }
                             }
-                            voiceBool = true;
+                            isAnswered = true;
                         }
                     });
 
-                    while (!voiceBool)
+                    while (!isAnswered)
                     {
                         if (voice == "error")
                         {
@@ -2329,10 +2328,10 @@ public class planetScript : publicAction {
             bool waitNCMB = true;
 
             float timeout = 0f;
-            var nceQuery = new NCMB.NCMBQuery<NCMB.NCMBObject>("testament");
-            nceQuery.Limit = 1;
-            nceQuery.OrderByDescending("number");
-            nceQuery.FindAsync((List<NCMB.NCMBObject> objList, NCMBException e) =>
+            var ncmbQuery = new NCMB.NCMBQuery<NCMB.NCMBObject>("testament");
+            ncmbQuery.Limit = 1;
+            ncmbQuery.OrderByDescending("number");
+            ncmbQuery.FindAsync((List<NCMB.NCMBObject> objList, NCMBException e) =>
             {
 
                 if (e != null)
@@ -2348,8 +2347,7 @@ public class planetScript : publicAction {
                     {
                         Debug.Log("num = " + o["number"]);
                         Debug.Log(o["voice"].ToString());
-                        string l = o["number"].ToString();
-                        length = int.Parse(l);
+                        length = int.Parse(o["number"].ToString());
                         NCMB.NCMBObject obj = new NCMB.NCMBObject("testament");
                         obj.Add("voice", voice);
                         obj.Add("number", length + 1);
