@@ -241,16 +241,16 @@ public class planetScript : publicAction {
         }
 
         objectNumber = UnityEngine.Random.Range(0, objPrefabs.Length);
-        GameObject obj2 = Instantiate(objPrefabs[objectNumber]);
-        obj2.transform.localPosition = new Vector2(-8f + random(16f), obj2.transform.localPosition.y);
+        GameObject scenery = Instantiate(objPrefabs[objectNumber]);
+        scenery.transform.localPosition = new Vector2(-8f + random(16f), scenery.transform.localPosition.y);
 
         backObjectNumber = UnityEngine.Random.Range(0, backObjPrefabs.Length);
-        obj2 = Instantiate(backObjPrefabs[backObjectNumber]);
-        obj2.transform.localPosition = new Vector2(-8f + random(16f), obj2.transform.localPosition.y);
+        scenery = Instantiate(backObjPrefabs[backObjectNumber]);
+        scenery.transform.localPosition = new Vector2(-8f + random(16f), scenery.transform.localPosition.y);
 
         buildingNumber = UnityEngine.Random.Range(0, buildingPrefabs.Length);
-        obj2 = Instantiate(buildingPrefabs[buildingNumber]);
-        obj2.transform.localPosition = new Vector2(-8f + random(16f), obj2.transform.localPosition.y);
+        scenery = Instantiate(buildingPrefabs[buildingNumber]);
+        scenery.transform.localPosition = new Vector2(-8f + random(16f), scenery.transform.localPosition.y);
     }
 
     /// <summary>
@@ -290,7 +290,7 @@ public class planetScript : publicAction {
     /// Touch phase of the first finger, or Canceled when there is no touch, so callers can test for
     /// Began without checking the count.
     /// </summary>
-    private TouchPhase isTouch()
+    private TouchPhase touchPhase()
     {
         if(Input.touchCount > 0)
         {
@@ -422,7 +422,7 @@ public class planetScript : publicAction {
         while (time < 3f)
         {
             time += Time.deltaTime;
-            if (Input.GetMouseButtonDown(0) || isTouch() == TouchPhase.Began)
+            if (Input.GetMouseButtonDown(0) || touchPhase() == TouchPhase.Began)
             {
                 time = 0f;
             }
@@ -576,7 +576,7 @@ public class planetScript : publicAction {
             time += Time.deltaTime;
             if (1 < time)
             {
-                if (Input.GetMouseButtonDown(0) || isTouch() == TouchPhase.Began)
+                if (Input.GetMouseButtonDown(0) || touchPhase() == TouchPhase.Began)
                 {
                     isInterstitial = false;
                 }
@@ -1343,7 +1343,7 @@ public class planetScript : publicAction {
     private IEnumerator walkCycle()
     {
         int thisWeather = 0;
-        bool thisTank = false;
+        bool wasStopped = false;
         float saveDuration = 0f;
         bool onceStop = false;
         while (true)
@@ -1378,13 +1378,13 @@ public class planetScript : publicAction {
 
                 if (isWeather != 0)
                 {
-                    // thisTank means the tank was not walking last frame; a walk that just resumed
-                    // starts moving again.
-                    if (thisTank && !isEvent)
+                    // wasStopped means the tank was not walking last frame; a walk that just
+                    // resumed starts moving again.
+                    if (wasStopped && !isEvent)
                     {
                         tank.walk(false);
                         onceStop = true;
-                        thisTank = false;
+                        wasStopped = false;
                     }
                     if (0 < mainDuration)
                     {
@@ -1451,9 +1451,9 @@ public class planetScript : publicAction {
             {
               
                 // Not walking: remember it so the walk restarts when the state goes back to 0.
-                if (!thisTank)
+                if (!wasStopped)
                 {
-                    thisTank = true;
+                    wasStopped = true;
                 }
             }
         }
@@ -2120,15 +2120,15 @@ public class planetScript : publicAction {
     /// </summary>
     private bool allReadCheck()
     {
-        bool bl = true;
+        bool allRead = true;
         for (int i = 0; i < testaments.Length; i++)
         {
             if (readNumber.IndexOf(i.ToString()) == -1)
             {
-                bl = false;
+                allRead = false;
             }
         }
-        return bl;
+        return allRead;
     }
 
     public void noReadTrue()
@@ -2419,8 +2419,8 @@ public class planetScript : publicAction {
         PlayerPrefs.Save();
 
         scaleTo(tank.gameObject, 0f, 0f, 0f);
-        GameObject debris = Instantiate(debrisPrefab);
-        moveTo(debris, tank.transform.localPosition.x, debris.transform.localPosition.y, 0f);
+        GameObject tankDebris = Instantiate(debrisPrefab);
+        moveTo(tankDebris, tank.transform.localPosition.x, tankDebris.transform.localPosition.y, 0f);
         moveTo3(Camera.main.gameObject, 0, 0, 3f, false, curve);
         yield return moveTo(canvas, 0, 0, 3f, false, curve);
         scaleTo(keybord.gameObject, 0f, 0f, 0f);
@@ -2454,7 +2454,7 @@ public class planetScript : publicAction {
         yield return 0;
         objectReload();
 
-        Destroy(debris);
+        Destroy(tankDebris);
 
         Instantiate(homePrefab);
         scaleTo(tank.gameObject, 0.277f, 0.277f, 0f);
@@ -2602,7 +2602,7 @@ public class planetScript : publicAction {
             time += Time.deltaTime;
             if (1 < time)
             {
-                if (Input.GetMouseButtonDown(0) || isTouch() == TouchPhase.Began)
+                if (Input.GetMouseButtonDown(0) || touchPhase() == TouchPhase.Began)
                 {
                     // A tap also grants the boost, even if the video callback never came.
                     boostWalk();
@@ -2783,12 +2783,12 @@ public class planetScript : publicAction {
         fade(tankButtonGroup, startAlpha, 0, 0);
         fade(upCameraButton, 1, 0, 0);
         string imagePath = Application.persistentDataPath + "/screenShot.png";
-        bool storageEnabled = true;
+        bool firstShare = true;
         // After the first share the old screenshot file is deleted before a new one is written.
         if (PlayerPrefs.GetInt("TWEET", 0) != 0)
         {
             File.Delete(imagePath);
-            storageEnabled = false;
+            firstShare = false;
         }
         yield return StartCoroutine(screenShot(imagePath));
         string[] urls = { "http://ios-app.example/", "http://android-app.example/" };
@@ -2796,7 +2796,7 @@ public class planetScript : publicAction {
         string url = string.Empty;
         Debug.Log(text);
         SocialConnector.SocialConnector.Share(text, url, imagePath);
-        if (storageEnabled)
+        if (firstShare)
         {
             PlayerPrefs.SetInt("TWEET", 1);
             PlayerPrefs.Save();
