@@ -843,7 +843,7 @@ public class planetScript : publicAction {
 
         // Rate = base × rainVolume / 7, clamped to [base/3, base×6]. Example for base 100: volume
         // 3 gives 42.9, volume 0 gives 33.3, volume 50 gives 600.
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < defaultRainValue.Length; i++)
         {
             double r = defaultRainValue[i] * rainVolume / 7;
 
@@ -1049,7 +1049,7 @@ public class planetScript : publicAction {
                     bgmPlayer.Play();
                 }
 
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < defaultRainValue.Length; i++)
                 {
                     double r = defaultRainValue[i] * rainVolume / 7;
 
@@ -1482,7 +1482,7 @@ public class planetScript : publicAction {
         {
             str = "theEnd";
         }
-        else if(level < 3)
+        else if(level < tutorialSpans.Length)
         {
             str = Resources.Load<TextAsset>("testament/" + level).text;
         }
@@ -1648,9 +1648,9 @@ public class planetScript : publicAction {
             Debug.Log(str);
         }
 		// Tutorial levels use tutorialSpans; afterwards a walk lasts 1800 to 3599 seconds.
-		mainDuration = level < 3 ? tutorialSpans[level] : 30 * 60 + UnityEngine.Random.Range(0, 1800);
+		mainDuration = level < tutorialSpans.Length ? tutorialSpans[level] : 30 * 60 + UnityEngine.Random.Range(0, 1800);
 		PlayerPrefs.SetFloat("MAIN_DURATION", mainDuration);
-        if(level < 3)
+        if(level < tutorialSpans.Length)
         {
             level++;
             PlayerPrefs.SetInt("LEVEL", level);
